@@ -189,7 +189,7 @@ namespace SPConnectorLib
 				// A file with history already exists. ShowErrorIfExists stops here, and the three
 				// versioning modes need versioning enabled on the library. Other upload types fall
 				// through and overwrite.
-				if (fileHistoryType != FileHistoryType.NoHistory) {
+				if (fileHistoryType != FileHistoryType.NotExists) {
 					switch (uploadType) {
 						case UploadType.ShowErrorIfExists:
 							throw new Exception("Unable to start upload file because file with same name already exist.");

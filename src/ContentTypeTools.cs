@@ -13,7 +13,7 @@ namespace SPConnectorLib
         /// <summary>
         /// Scope is loaded because lookup by name ranks matches by it.
         /// </summary>
-        internal static Expression<Func<ContentType, object>>[] IncludedContentTypeFields =
+        internal static Expression<Func<Microsoft.SharePoint.Client.ContentType, object>>[] IncludedContentTypeFields =
         {
             ctype => ctype.Id,
             ctype => ctype.Name,
@@ -26,12 +26,12 @@ namespace SPConnectorLib
         /// </summary>
         internal struct ContentTypesForExport
         {
-            public ContentType ParentWebContentType;
-            public ContentType ListContentType;
+            public Microsoft.SharePoint.Client.ContentType ParentWebContentType;
+            public Microsoft.SharePoint.Client.ContentType ListContentType;
 
             public ContentTypesForExport(
-                ContentType parentWebContentType,
-                ContentType listContentType
+                Microsoft.SharePoint.Client.ContentType parentWebContentType,
+                Microsoft.SharePoint.Client.ContentType listContentType
             )
             {
                 ParentWebContentType = parentWebContentType;
@@ -39,10 +39,16 @@ namespace SPConnectorLib
             }
         }
 
-        internal static void LoadContentType(ContentType spContentType)
+        internal static void LoadContentType(Microsoft.SharePoint.Client.ContentType spContentType)
         {
             spContentType.Context.Load(spContentType, IncludedContentTypeFields);
             spContentType.Context.ExecuteQuery();
+        }
+
+        internal static void LoadContentTypeCollection(ContentTypeCollection spContentTypes)
+        {
+            spContentTypes.Context.Load(spContentTypes, cTypes => cTypes.Include(IncludedContentTypeFields));
+            spContentTypes.Context.ExecuteQuery();
         }
 
         /// <summary>
@@ -50,35 +56,35 @@ namespace SPConnectorLib
         /// longest Scope wins, which prefers the most deeply nested site, for example "/sites/a/b"
         /// over "/sites/a".
         /// </summary>
-        internal static ContentType GetContentTypeFromCollection(
+        internal static Microsoft.SharePoint.Client.ContentType GetContentTypeFromCollection(
             ContentTypeCollection spContentTypes,
             string contentTypeName
         )
         {
-            IQueryable<ContentType> spQuery = spContentTypes
+            IQueryable<Microsoft.SharePoint.Client.ContentType> spQuery = spContentTypes
                 .Where(cType => cType.Name == contentTypeName)
                 .Include(IncludedContentTypeFields);
-            IEnumerable<ContentType> spContentTypeList = spContentTypes.Context.LoadQuery(spQuery);
+            IEnumerable<Microsoft.SharePoint.Client.ContentType> spContentTypeList = spContentTypes.Context.LoadQuery(spQuery);
             spContentTypes.Context.ExecuteQuery();
             return spContentTypeList
                 .OrderByDescending(contentType => contentType.Scope.Length)
                 .FirstOrDefault();
         }
 
-        internal static ContentType GetContentTypeFromCollectionById(
+        internal static Microsoft.SharePoint.Client.ContentType GetContentTypeFromCollectionById(
             ContentTypeCollection spContentTypes,
             string contentTypeId
         )
         {
             // GetById does not fail on the client for an unknown id; the load and execute step is
             // where it is resolved.
-            ContentType spContentType = spContentTypes.GetById(contentTypeId);
+            Microsoft.SharePoint.Client.ContentType spContentType = spContentTypes.GetById(contentTypeId);
             spContentTypes.Context.Load(spContentType, IncludedContentTypeFields);
             spContentTypes.Context.ExecuteQuery();
             return spContentType;
         }
 
-        internal static ContentType CreateSiteContentType(
+        internal static Microsoft.SharePoint.Client.ContentType CreateSiteContentType(
             Web spWeb,
             string contentTypeName,
             string group
@@ -94,7 +100,7 @@ namespace SPConnectorLib
             spCTypeCreationInformation.Group = group;
             // Adds to the web's own collection, not an inherited one, so the type belongs to this
             // site.
-            ContentType spContentType = spWeb.ContentTypes.Add(spCTypeCreationInformation);
+            Microsoft.SharePoint.Client.ContentType spContentType = spWeb.ContentTypes.Add(spCTypeCreationInformation);
             LoadContentType(spContentType);
             return spContentType;
         }
@@ -109,11 +115,11 @@ namespace SPConnectorLib
             string contentTypeName
         )
         {
-            ContentType spListContentType = GetContentTypeFromCollection(
+            Microsoft.SharePoint.Client.ContentType spListContentType = GetContentTypeFromCollection(
                 spList.ContentTypes,
                 contentTypeName
             );
-            ContentType spParentWebContentType = GetContentTypeFromCollection(
+            Microsoft.SharePoint.Client.ContentType spParentWebContentType = GetContentTypeFromCollection(
                 spList.ParentWeb.ContentTypes,
                 contentTypeName
             );
@@ -129,7 +135,7 @@ namespace SPConnectorLib
                 }
                 return new ContentTypesForExport(spParentWebContentType, spListContentType);
             }
-            ContentType spAvailableWebContentType = GetContentTypeFromCollection(
+            Microsoft.SharePoint.Client.ContentType spAvailableWebContentType = GetContentTypeFromCollection(
                 spList.ParentWeb.AvailableContentTypes,
                 contentTypeName
             );
@@ -166,7 +172,7 @@ namespace SPConnectorLib
         /// The unique order set on the root folder wins; the default order is the fallback. Returns
         /// null when neither has any entry.
         /// </summary>
-        internal static ContentType GetDefaultContentTypeInList(List spList)
+        internal static Microsoft.SharePoint.Client.ContentType GetDefaultContentTypeInList(List spList)
         {
             spList.Context.Load(
                 spList,
@@ -194,7 +200,7 @@ namespace SPConnectorLib
 
         internal static void SetContentTypeVisibleInList(
             List spList,
-            ContentType spContentType,
+            Microsoft.SharePoint.Client.ContentType spContentType,
             bool isVisible
         )
         {
@@ -248,13 +254,13 @@ namespace SPConnectorLib
             spList.Context.ExecuteQuery();
         }
 
-        internal static ContentType AddContentTypeToList(
-            ContentType spContentType,
+        internal static Microsoft.SharePoint.Client.ContentType AddContentTypeToList(
+            Microsoft.SharePoint.Client.ContentType spContentType,
             List spList,
             bool isVisible
         )
         {
-            ContentType spNewListContentType = spList.ContentTypes.AddExistingContentType(
+            Microsoft.SharePoint.Client.ContentType spNewListContentType = spList.ContentTypes.AddExistingContentType(
                 spContentType
             );
             // ExecuteQuery is needed here so the new list copy has an id before its visibility is

@@ -218,7 +218,7 @@ namespace SPConnectorLib
 
         /// <param name="isHidden">The <see cref="FieldLink.Hidden"/> property is a value that specifies whether the field is hidden in the user interface.
         /// This does not apply to display forms. This property has no impact on the client object model</param>
-        internal static FieldLink AddOrUpdateFieldLinkInContentType(Field spField, ContentType spContentType, FieldCollection linkFieldCollection, bool isRequired, bool isHidden, bool updateChildren)
+        internal static FieldLink AddOrUpdateFieldLinkInContentType(Field spField, Microsoft.SharePoint.Client.ContentType spContentType, FieldCollection linkFieldCollection, bool isRequired, bool isHidden, bool updateChildren)
         {
             // Reuses an existing link so a second call updates Hidden and Required instead of
             // adding a duplicate link.
@@ -252,7 +252,7 @@ namespace SPConnectorLib
         /// <summary>
         /// Remove all fields of a SPContentType that do not have a SourceID and are not on the list internalNamesToKeep
         /// </summary>
-        internal static void DeleteUserCreatedFieldLinksFromContentType(Web spWeb, ContentType spContentType, string[] internalNamesToKeep, bool updateChildren)
+        internal static void DeleteUserCreatedFieldLinksFromContentType(Web spWeb, Microsoft.SharePoint.Client.ContentType spContentType, string[] internalNamesToKeep, bool updateChildren)
         {
             // FieldLinks must be loaded before Count and the indexer can be used.
             spContentType.Context.Load(spContentType.FieldLinks);

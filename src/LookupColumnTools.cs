@@ -45,7 +45,7 @@ namespace SPConnectorLib
     {
       if (string.IsNullOrEmpty(value)) return new LookupValueCollection();
       // Empty entries are dropped, so "1:a,,2:b" decodes to two values.
-      IEnumerable<ILookupValue> strCollection = value.Split(ArraySeparator, StringSplitOptions.RemoveEmptyEntries).Select(DecodeValue);
+      IEnumerable<ILookupValue> strCollection = value.Split(new char[] { ArraySeparator }, StringSplitOptions.RemoveEmptyEntries).Select(DecodeValue);
       return new LookupValueCollection(strCollection);
     }
 

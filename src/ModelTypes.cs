@@ -49,7 +49,15 @@ namespace SPConnectorLib
         //! UseDefaultVersioningOptions - use the default versioning options
         UseDefaultVersioningOptions,
         //! ChangeFile - change the file
-        ChangeFile
+        ChangeFile,
+        //! ShowErrorIfExists - refuse the upload if the file exists
+        ShowErrorIfExists,
+        //! CreateNewVersions - create a new version of an existing file
+        CreateNewVersions,
+        //! UpdateMetadataWithoutUpload - update the metadata of an existing file
+        UpdateMetadataWithoutUpload,
+        //! UpdateOnlyAdditionalMetadata - update only the additional metadata of an existing file
+        UpdateOnlyAdditionalMetadata
     }
 
     //! Types used to represent variant type

@@ -31,13 +31,13 @@ namespace SPConnectorLib
         internal static void EnableSourceFilesSupportInLists(Web spWeb, IEnumerable<List> spTargetLists)
         {
             // Looked up at most once and reused for every list that needs it.
-            ContentType siteContentType = null;
+            Microsoft.SharePoint.Client.ContentType siteContentType = null;
             foreach (List spList in spTargetLists)
             {
                 // Content types must be enabled in the list before a content type can be attached
                 // to it.
                 ListTools.EnableContentTypesInList(spList, true);
-                ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
+                Microsoft.SharePoint.Client.ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
                         spList.ContentTypes,
                         SourceFileContentTypeName
                     );
@@ -76,11 +76,11 @@ namespace SPConnectorLib
         /// </summary>
         internal static void EnableSourceFilesSupportInContentTypes(
             Web spWeb,
-            IEnumerable<ContentType> spTargetContentTypes
+            IEnumerable<Microsoft.SharePoint.Client.ContentType> spTargetContentTypes
         )
         {
             Field siteField = null;
-            foreach (ContentType spTargetContentType in spTargetContentTypes)
+            foreach (Microsoft.SharePoint.Client.ContentType spTargetContentType in spTargetContentTypes)
             {
                 FieldLink spFieldLink = FieldTools.GetFieldLinkFromCollectionByInternalName(
                     spTargetContentType.FieldLinks,
@@ -117,7 +117,7 @@ namespace SPConnectorLib
         /// </summary>
         internal static bool IsSourceFilesSupportEnabledOnSite(Web spWeb)
         {
-            ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
+            Microsoft.SharePoint.Client.ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
                 spWeb.AvailableContentTypes,
                 SourceFileContentTypeName
             );
@@ -138,7 +138,7 @@ namespace SPConnectorLib
         /// </summary>
         internal static bool IsSourceFilesSupportEnabledInList(Web spWeb, List spTargetList)
         {
-            ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
+            Microsoft.SharePoint.Client.ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
                 spTargetList.ContentTypes,
                 SourceFileContentTypeName
             );
@@ -147,7 +147,7 @@ namespace SPConnectorLib
 
         internal static bool IsSourceFilesSupportEnabledInContentType(
             Web spWeb,
-            ContentType spTargetContentType
+            Microsoft.SharePoint.Client.ContentType spTargetContentType
         )
         {
             FieldLink spFieldLink = FieldTools.GetFieldLinkFromCollectionByInternalName(
@@ -161,9 +161,9 @@ namespace SPConnectorLib
         /// Idempotent: reuses an existing content type, field and link, and creates only what is
         /// missing.
         /// </summary>
-        private static ContentType createSourceFileContentType(Web spWeb)
+        private static Microsoft.SharePoint.Client.ContentType createSourceFileContentType(Web spWeb)
         {
-            ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
+            Microsoft.SharePoint.Client.ContentType spContentType = ContentTypeTools.GetContentTypeFromCollection(
                 spWeb.AvailableContentTypes,
                 SourceFileContentTypeName
             );

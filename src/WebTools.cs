@@ -15,6 +15,12 @@ namespace SPConnectorLib
       spWeb.Context.ExecuteQuery();
     }
 
+    internal static void LoadWebCollection(WebCollection spWebs)
+    {
+      spWebs.Context.Load(spWebs, webs => webs.Include(web => web.ServerRelativeUrl));
+      spWebs.Context.ExecuteQuery();
+    }
+
     /// <summary>
     /// Tries the title first, then the server-relative URL under this web; any failure in either
     /// lookup is swallowed, so only the final exception reaches the caller.
