@@ -133,6 +133,15 @@ namespace SharePointStandIn
                 item.ContentTypeId = value?.ToString();
                 return;
             }
+            FieldState field = Fields.First(f => f.InternalName == fieldName);
+            ListState lookupList = Web.Site.AllWebs.SelectMany(w => w.Lists).FirstOrDefault(l => l.Id.ToString("B") == field["List"]);
+            var lookups = value as IEnumerable<FieldLookupValue> ?? (value is FieldLookupValue ? new[] { (FieldLookupValue)value } : new FieldLookupValue[0]);
+            foreach (FieldLookupValue lookup in lookups.Where(l => lookupList != null))
+            {
+                ItemState target = lookupList.Items.FirstOrDefault(i => i.Id == lookup.LookupId);
+                if (target == null) throw ServerErrors.Invalid("Invalid lookup value: " + lookup.LookupId);
+                lookup.LookupValue = target.FieldValues()[field["ShowField"] ?? "Title"]?.ToString();
+            }
             var terms = value as IEnumerable<TaxonomyFieldValue> ?? (value is TaxonomyFieldValue ? new[] { (TaxonomyFieldValue)value } : new TaxonomyFieldValue[0]);
             foreach (TaxonomyFieldValue term in terms.Where(t => string.IsNullOrEmpty(t.Label)))
             {
@@ -321,9 +330,22 @@ namespace SharePointStandIn
 
         internal IEnumerable<FieldState> AvailableFields { get { return List != null ? List.Fields : Web.AvailableFields; } }
 
+        /// <summary>
+        /// The linked fields, each required as its link says.
+        /// </summary>
         internal IEnumerable<FieldState> Fields
         {
-            get { return Links.Select(l => AvailableFields.FirstOrDefault(f => f.Id == l.Id)).Where(f => f != null); }
+            get
+            {
+                foreach (LinkState link in Links)
+                {
+                    FieldState field = AvailableFields.FirstOrDefault(f => f.Id == link.Id);
+                    if (field == null) continue;
+                    var linked = new FieldState(new XElement(field.Schema), field.Scope);
+                    linked["Required"] = link.Required ? "TRUE" : "FALSE";
+                    yield return linked;
+                }
+            }
         }
 
         internal LinkState AddLink(FieldState field)
