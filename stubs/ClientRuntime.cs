@@ -307,7 +307,7 @@ namespace Microsoft.SharePoint.Client
     }
 
     public enum PermissionKind { EmptyMask = 0, ViewListItems = 1, AddListItems = 2, EditListItems = 3, DeleteListItems = 4, ManageLists = 12 }
-    public enum BaseType { None = -1, GenericList = 0, DocumentLibrary = 1 }
+    public enum BaseType { GenericList = 0, DocumentLibrary = 1 }
     public enum CheckOutType { Online = 0, Offline = 1, None = 2 }
     public enum CheckinType { MinorCheckIn = 0, MajorCheckIn = 1, OverwriteCheckIn = 2 }
     public enum FileSystemObjectType { Invalid = -1, File = 0, Folder = 1, Web = 2 }

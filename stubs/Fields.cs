@@ -47,14 +47,12 @@ namespace Microsoft.SharePoint.Client
 
         public Guid Id { get { return F.Id; } }
         public string InternalName { get { return F.InternalName; } }
-        public string StaticName { get { return F["StaticName"] ?? F.InternalName; } }
         public string TypeAsString { get { return F["Type"]; } }
         public FieldType FieldTypeKind { get { return F.Kind; } }
         public bool Required { get { return F.Is("Required"); } }
         public bool Hidden { get { return F.Is("Hidden"); } }
         public bool ReadOnlyField { get { return F.Is("ReadOnly"); } }
         public string Scope { get { return F.Scope; } }
-        public string Group { get { return F["Group"]; } }
         public string SchemaXml { get { return F.Schema.ToString(SaveOptions.DisableFormatting); } }
         public string DefaultValue { get { return (string)F.Schema.Element("Default"); } }
         public string Description { get { return F["Description"]; } }
@@ -208,7 +206,6 @@ namespace Microsoft.SharePoint.Client
     {
         public string Name { get; set; }
         public string Group { get; set; }
-        public string Description { get; set; }
         public ContentType ParentContentType { get; set; }
     }
 
@@ -221,8 +218,6 @@ namespace Microsoft.SharePoint.Client
         ContentTypeState C { get { return (ContentTypeState)State; } }
         public ContentTypeId Id { get { return new ContentTypeId(C.Id); } }
         public string Name { get { return C.Name; } }
-        public string Group { get { return C.Group; } }
-        public string Description { get { return C.Description; } }
         public string Scope { get { return C.Scope; } }
         public FieldCollection Fields { get { return new FieldCollection(Context, () => null, () => C.Fields); } }
         public FieldLinkCollection FieldLinks { get { return new FieldLinkCollection(Context, () => C); } }
@@ -273,8 +268,7 @@ namespace Microsoft.SharePoint.Client
                 var contentType = new ContentTypeState(web, null, parent.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant(), parent)
                 {
                     Name = parameters.Name,
-                    Group = parameters.Group,
-                    Description = parameters.Description
+                    Group = parameters.Group
                 };
                 web.ContentTypes.Add(contentType);
                 return contentType;

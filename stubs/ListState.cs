@@ -298,7 +298,7 @@ namespace SharePointStandIn
     {
         internal WebState Web;
         internal ListState List;
-        internal string Id, Name, Group, Description;
+        internal string Id, Name, Group;
         internal bool Hidden;
         internal List<LinkState> Links = new List<LinkState>();
         internal HashSet<Guid> RemovedLinks = new HashSet<Guid>();
@@ -321,7 +321,6 @@ namespace SharePointStandIn
             Id = id;
             Name = parent.Name;
             Group = parent.Group;
-            Description = parent.Description;
             foreach (LinkState link in parent.Links)
                 AddLink(link);
         }

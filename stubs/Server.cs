@@ -193,7 +193,7 @@ namespace SharePointStandIn
         internal SiteState Site;
         internal WebState Parent;
         internal Guid Id;
-        internal string Title, Url;
+        internal string Url;
         internal string[] VisibleTo;
         internal List<WebState> Webs = new List<WebState>();
         internal List<ListState> Lists = new List<ListState>();
@@ -206,7 +206,6 @@ namespace SharePointStandIn
             Parent = parent;
             Url = url;
             Id = Guid.Parse((string)web.Attribute("Id"));
-            Title = (string)web.Attribute("Title");
             VisibleTo = ((string)web.Attribute("Users"))?.Split(';');
             Fields.AddRange(web.Elements("Field").Select(f => new FieldState(new XElement(f), Url)));
             foreach (XElement ct in web.Elements("ContentType"))

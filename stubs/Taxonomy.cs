@@ -112,7 +112,6 @@ namespace Microsoft.SharePoint.Client.Taxonomy
     {
         public string Label { get; set; }
         public string TermGuid { get; set; }
-        public int WssId { get; set; }
     }
 
     public class TaxonomyFieldValueCollection : IEnumerable<TaxonomyFieldValue>
@@ -129,7 +128,7 @@ namespace Microsoft.SharePoint.Client.Taxonomy
         public void PopulateFromLabelGuidPairs(string text)
         {
             values = text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(pair => new TaxonomyFieldValue() { Label = pair.Substring(0, pair.LastIndexOf('|')), TermGuid = pair.Substring(pair.LastIndexOf('|') + 1), WssId = -1 })
+                .Select(pair => new TaxonomyFieldValue() { Label = pair.Substring(0, pair.LastIndexOf('|')), TermGuid = pair.Substring(pair.LastIndexOf('|') + 1) })
                 .ToList();
         }
 

@@ -44,7 +44,6 @@ namespace Microsoft.SharePoint.Client
 
         WebState W { get { return (WebState)State; } }
         public Guid Id { get { return W.Id; } }
-        public string Title { get { return W.Title; } }
         public string ServerRelativeUrl { get { return W.Url; } }
         public User CurrentUser { get { return new User(Context, () => Context.User); } }
 

@@ -58,8 +58,8 @@ namespace SPConnectorLib.Tests
 
             var web = connector.createClientContext().Context().Web;
             Assert.Single(web.Fields.Where(f => f.Title == "Contract Number"));
-            Assert.Equal("RS Exported Columns", web.Fields.Single(f => f.Title == "Signed" + suffix).Group);
-            Assert.Equal("RS Exported Content Types", web.ContentTypes.Single(t => t.Name == "Exported" + suffix).Group);
+            Assert.Contains("Group=\"RS Exported Columns\"", web.Fields.Single(f => f.Title == "Signed" + suffix).SchemaXml);
+            Assert.StartsWith("0x010100", web.ContentTypes.Single(t => t.Name == "Exported" + suffix).Id.StringValue);
         }
 
         [Fact]

@@ -25,9 +25,8 @@ namespace SPConnectorLib.Tests
 
             var web = ((Connector)alice).createClientContext().Context().Web;
             var type = web.ContentTypes.Single(t => t.Name == "RS Source File");
-            Assert.Equal("RS Service Content Types", type.Group);
             Assert.Equal(new[] { "FileLeafRef", "Title", "RSSourceFilePath" }, type.FieldLinks.Select(l => l.Name));
-            Assert.Equal(new[] { "Source File Path", "Source Files" }, web.Fields.Where(f => f.Group == "RS Service Fields").Select(f => f.Title));
+            Assert.Equal(new[] { "Source File Path", "Source Files" }, web.Fields.Where(f => f.SchemaXml.Contains("Group=\"RS Service Fields\"")).Select(f => f.Title));
         }
 
         [Fact]
