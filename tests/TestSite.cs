@@ -26,7 +26,7 @@ namespace SPConnectorLib.Tests
         }
 
         /// <summary>
-        /// A new local file with the text, removed by the test's own cleanup of the temp folder.
+        /// A new local file with the text, in the temp folder.
         /// </summary>
         internal static string LocalFile(string text)
         {
