@@ -129,7 +129,7 @@ namespace Microsoft.SharePoint.Client
             {
                 bool isFolder = parameters.UnderlyingObjectType == FileSystemObjectType.Folder;
                 string folderUrl = parameters.FolderUrl == null ? L.RootUrl : Site.ServerRelative(parameters.FolderUrl, L.RootUrl);
-                return L.Add(isFolder || L.BaseType == BaseType.DocumentLibrary ? folderUrl + "/" + parameters.LeafName : null, isFolder, Context.User);
+                return L.Add(isFolder ? folderUrl + "/" + parameters.LeafName : null, isFolder, Context.User);
             }));
         }
     }
@@ -341,9 +341,7 @@ namespace Microsoft.SharePoint.Client
             {
                 FolderRef parent = (FolderRef)folder();
                 string path = Site.ServerRelative(parameters.Url, parent.Url);
-                ItemState item = parent.List.Find(path);
-                if (item != null && parameters.Overwrite && !item.IsFolder) parent.List.Delete(item);
-                item = parent.List.Add(path, false, Context.User);
+                ItemState item = parent.List.Add(path, false, Context.User);
                 item.Content = parameters.Content ?? new byte[0];
                 return item;
             }));

@@ -32,10 +32,6 @@ namespace SPConnectorLib.Tests
             return metadata;
         }
 
-        static string Value(IMetadataCollection metadata, string name)
-        {
-            return Enumerable.Range(0, metadata.Count()).Select(metadata.Item).Single(i => i.Name() == name).Value();
-        }
 
         [Fact]
         public void WhatUploadFileWritesDownloadFileMetadataReadsBack()
@@ -46,16 +42,16 @@ namespace SPConnectorLib.Tests
 
             IMetadataCollection read = connector.DownloadFileMetadata(TestSite.Url + "/" + path);
             Assert.Equal("Record", read.GetContentType());
-            Assert.Equal("Quarterly report", Value(read, "Title"));
-            Assert.Equal("line one\nline two", Value(read, "Notes"));
-            Assert.Equal("Final", Value(read, "Status"));
-            Assert.Equal("12.5", Value(read, "Pages"));
-            Assert.Equal("9.95", Value(read, "Price"));
-            Assert.Equal("True", Value(read, "Approved"));
-            Assert.Equal("2026-03-05T00:00:00", Value(read, "Due Date"));
-            Assert.Equal("http://example.com/report", Value(read, "Link"));
-            Assert.Equal("1:Red,3:Blue", Value(read, "Color Refs"));
-            Assert.Equal(red + ":Red," + darkRed + ":Dark Red", Value(read, "Shades"));
+            Assert.Equal("Quarterly report", TestSite.Value(read, "Title"));
+            Assert.Equal("line one\nline two", TestSite.Value(read, "Notes"));
+            Assert.Equal("Final", TestSite.Value(read, "Status"));
+            Assert.Equal("12.5", TestSite.Value(read, "Pages"));
+            Assert.Equal("9.95", TestSite.Value(read, "Price"));
+            Assert.Equal("True", TestSite.Value(read, "Approved"));
+            Assert.Equal("2026-03-05T00:00:00", TestSite.Value(read, "Due Date"));
+            Assert.Equal("http://example.com/report", TestSite.Value(read, "Link"));
+            Assert.Equal("1:Red,3:Blue", TestSite.Value(read, "Color Refs"));
+            Assert.Equal(red + ":Red," + darkRed + ":Dark Red", TestSite.Value(read, "Shades"));
             Assert.False(connector.GetFSObjectStatus(path).FileStatus.IsCheckedOut);
         }
 
@@ -74,7 +70,7 @@ namespace SPConnectorLib.Tests
             Assert.Contains("Approved", result.MetadataError());
             Assert.Contains("DueDate", result.MetadataError());
             Assert.Contains("Missing Field", result.MetadataError());
-            Assert.Equal("Still written", Value(connector.DownloadFileMetadata(TestSite.Url + "/" + path), "Title"));
+            Assert.Equal("Still written", TestSite.Value(connector.DownloadFileMetadata(TestSite.Url + "/" + path), "Title"));
             Assert.False(connector.GetFSObjectStatus(path).FileStatus.IsCheckedOut);
 
             metadata = new MetadataCollection();
@@ -96,7 +92,7 @@ namespace SPConnectorLib.Tests
             metadata.SetContentType("Record");
             metadata.Add("Status", "Draft", MetadataFieldType.Choice);
             Assert.True(connector.UpdateMetadata("Records", TestSite.Url + "/" + path, metadata, UploadType.IncrementMajorVersion));
-            Assert.Equal("Draft", Value(connector.DownloadFileMetadata(TestSite.Url + "/" + path), "Status"));
+            Assert.Equal("Draft", TestSite.Value(connector.DownloadFileMetadata(TestSite.Url + "/" + path), "Status"));
             IFileStatus status = connector.GetFSObjectStatus(path).FileStatus;
             Assert.Equal(2, status.MajorVersion);
             Assert.False(status.IsCheckedOut);

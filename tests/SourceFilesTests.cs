@@ -7,10 +7,6 @@ namespace SPConnectorLib.Tests
     {
         const string Projects = TestSite.Url + "/projects";
 
-        static string Value(IMetadataCollection metadata, string name)
-        {
-            return Enumerable.Range(0, metadata.Count()).Select(metadata.Item).Single(i => i.Name() == name).Value();
-        }
 
         [Fact]
         public void EnableSourceFilesSupportOnSiteMakesItsTypeAndColumnsOnce()
@@ -59,7 +55,7 @@ namespace SPConnectorLib.Tests
             Assert.Equal(new[] { "scan (1).pdf", "scan (2).pdf", "scan.pdf" }, Enumerable.Range(0, files.Count()).Select(i => files.Item(i).Url().Substring(files.Item(i).Url().LastIndexOf('/') + 1)));
             IMetadataCollection metadata = alice.DownloadFileMetadata(Projects + "/Specs/_Backup/" + folder + "/scan (1).pdf");
             Assert.Equal("RS Source File", metadata.GetContentType());
-            Assert.Equal(folder + "/scan.pdf", Value(metadata, "Source File Path"));
+            Assert.Equal(folder + "/scan.pdf", TestSite.Value(metadata, "Source File Path"));
             IFSObjects top = alice.GetFSObjects("Specs", FSObjectType.All, "", false);
             Assert.DoesNotContain("Specs/_Backup", Enumerable.Range(0, top.Count()).Select(i => top.Item(i).Url()));
         }

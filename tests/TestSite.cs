@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,6 +34,11 @@ namespace SPConnectorLib.Tests
             string path = Path.Combine(Path.GetTempPath(), "spc-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(path, text);
             return path;
+        }
+
+        internal static string Value(IMetadataCollection metadata, string name)
+        {
+            return Enumerable.Range(0, metadata.Count()).Select(metadata.Item).Single(i => i.Name() == name).Value();
         }
 
         internal static string Unique(string prefix)
