@@ -267,8 +267,7 @@ namespace Microsoft.SharePoint.Client
                 if (web.ContentTypes.Any(ct => ct.Name == parameters.Name)) throw ServerErrors.Invalid("A duplicate content type \"" + parameters.Name + "\" was found.");
                 var contentType = new ContentTypeState(web, null, parent.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant(), parent)
                 {
-                    Name = parameters.Name,
-                    Group = parameters.Group
+                    Name = parameters.Name
                 };
                 web.ContentTypes.Add(contentType);
                 return contentType;

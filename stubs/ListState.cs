@@ -298,7 +298,7 @@ namespace SharePointStandIn
     {
         internal WebState Web;
         internal ListState List;
-        internal string Id, Name, Group;
+        internal string Id, Name;
         internal bool Hidden;
         internal List<LinkState> Links = new List<LinkState>();
         internal HashSet<Guid> RemovedLinks = new HashSet<Guid>();
@@ -308,7 +308,6 @@ namespace SharePointStandIn
             Web = web;
             List = list;
             Name = (string)ct.Attribute("Name");
-            Group = (string)ct.Attribute("Group");
             Id = (string)ct.Attribute("ID") ?? (string)ct.Attribute("Parent") + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant();
             foreach (XElement fieldRef in ct.Elements("FieldRef"))
                 AddLink(AvailableFields.First(f => f.InternalName == (string)fieldRef.Attribute("Name")));
@@ -320,7 +319,6 @@ namespace SharePointStandIn
             List = list;
             Id = id;
             Name = parent.Name;
-            Group = parent.Group;
             foreach (LinkState link in parent.Links)
                 AddLink(link);
         }

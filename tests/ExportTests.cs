@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Xunit;
 
 namespace SPConnectorLib.Tests
