@@ -54,6 +54,7 @@ namespace SharePointStandIn
                 foreach (XAttribute a in i.Attributes().Where(a => a.Name != "Path" && a.Name != "Type"))
                     item.Values[a.Name.LocalName] = a.Value;
                 item.CheckedOutBy = null;
+                item.FirstDraft = false;
             }
         }
 
@@ -88,6 +89,7 @@ namespace SharePointStandIn
                 item.Content = new byte[0];
                 item.MinorVersion = EnableVersioning && EnableMinorVersions ? 1 : 0;
                 item.MajorVersion = 1 - item.MinorVersion;
+                item.FirstDraft = ForceCheckout;
                 if (ForceCheckout) item.CheckedOutBy = user;
             }
             Items.Add(item);
@@ -166,7 +168,7 @@ namespace SharePointStandIn
     {
         internal ListState List;
         internal int Id;
-        internal bool IsFolder;
+        internal bool IsFolder, FirstDraft;
         internal string Url, ContentTypeId, CheckInComment;
         internal DateTime Created, Modified;
         internal UserState Author, Editor, CheckedOutBy;
@@ -216,7 +218,7 @@ namespace SharePointStandIn
 
         /// <summary>
         /// Minor raises the minor number, major goes to the next whole version, overwrite keeps it;
-        /// a library without versioning keeps it too.
+        /// a library without versioning keeps it too. A new file's first draft is kept, or made 1.0 by a major check-in.
         /// </summary>
         internal void CheckIn(string comment, CheckinType type, UserState user)
         {
@@ -224,15 +226,16 @@ namespace SharePointStandIn
             if (CheckedOutBy != user) throw ServerErrors.AccessDenied();
             if (List.EnableVersioning && type == CheckinType.MinorCheckIn && List.EnableMinorVersions)
             {
-                MinorVersion++;
+                if (!FirstDraft) MinorVersion++;
             }
             else if (List.EnableVersioning && type != CheckinType.OverwriteCheckIn)
             {
-                MajorVersion++;
+                MajorVersion = FirstDraft ? 1 : MajorVersion + 1;
                 MinorVersion = 0;
             }
             CheckInComment = comment;
             CheckedOutBy = null;
+            FirstDraft = false;
             Touch(user);
         }
     }

@@ -217,14 +217,13 @@ namespace Microsoft.SharePoint.Client
             XElement where = view.Element("Query")?.Element("Where");
             XElement orderBy = view.Element("Query")?.Element("OrderBy")?.Element("FieldRef");
             string orderField = (string)orderBy?.Attribute("Name") ?? "ID";
-            if ((where != null || orderField != "ID") && list.Items.Count > list.Web.Site.MaxItemsPerThrottledOperation)
-                throw new ServerException("The attempted operation is prohibited because it exceeds the list view threshold.", unchecked((int)0x80070024), "Microsoft.SharePoint.SPQueryThrottledException");
-
             string folder = query.FolderServerRelativeUrl == null ? list.RootUrl : list.Web.Site.ServerRelative(query.FolderServerRelativeUrl, list.RootUrl);
             string scope = (string)view.Attribute("Scope") ?? "DefaultValue";
             IEnumerable<ItemState> items = scope.StartsWith("Recursive")
                 ? list.Items.Where(i => i.Url.StartsWith(folder + "/", StringComparison.OrdinalIgnoreCase))
                 : list.ChildrenOf(folder);
+            if ((where != null || orderField != "ID") && items.Count() > list.Web.Site.MaxItemsPerThrottledOperation)
+                throw new ServerException("The attempted operation is prohibited because it exceeds the list view threshold.", unchecked((int)0x80070024), "Microsoft.SharePoint.SPQueryThrottledException");
             if (scope == "Recursive" || scope == "FilesOnly") items = items.Where(i => !i.IsFolder);
             if (where != null) items = items.Where(i => Matches(where.Elements().Single(), i.FieldValues()));
 

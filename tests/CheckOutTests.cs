@@ -81,7 +81,7 @@ namespace SPConnectorLib.Tests
             string url = TestSite.Url + "/" + path;
             alice.CheckOutFile(url);
             alice.CheckInFile(url, "minor", "0");
-            Assert.Equal(3, alice.GetFSObjectStatus(path).FileStatus.MinorVersion);
+            Assert.Equal(2, alice.GetFSObjectStatus(path).FileStatus.MinorVersion);
             alice.CheckOutFile(url);
             alice.CheckInFile(url, "major", "1");
             Assert.Equal(1, alice.GetFSObjectStatus(path).FileStatus.MajorVersion);

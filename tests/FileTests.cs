@@ -64,7 +64,7 @@ namespace SPConnectorLib.Tests
             Upload("Drafts/" + name, "Drafts");
             Upload("Plain/" + name, "Plain");
             Assert.Equal("1.0", Version("Shared Documents/" + name));
-            Assert.Equal("0.2", Version("Drafts/" + name));
+            Assert.Equal("0.1", Version("Drafts/" + name));
 
             var refused = Assert.Throws<Exception>(() => Upload("Plain/" + name, "Plain", UploadType.ShowErrorIfExists));
             Assert.Equal("Unable to start upload file because file with same name already exist.", refused.Message);
@@ -79,13 +79,13 @@ namespace SPConnectorLib.Tests
             Upload("Shared Documents/" + name, "Documents", UploadType.IncrementMajorVersion);
             Assert.Equal("2.0", Version("Shared Documents/" + name));
             Upload("Drafts/" + name, "Drafts", UploadType.IncrementMinorVersion);
-            Assert.Equal("0.3", Version("Drafts/" + name));
+            Assert.Equal("0.2", Version("Drafts/" + name));
             Upload("Drafts/" + name, "Drafts", UploadType.OverwriteIfExists);
-            Assert.Equal("0.3", Version("Drafts/" + name));
+            Assert.Equal("0.2", Version("Drafts/" + name));
             Upload("Drafts/" + name, "Drafts", UploadType.UseDefaultVersioningOptions);
             Upload("Shared Documents/" + name, "Documents", UploadType.ChangeFile, "changed");
             Upload("Plain/" + name, "Plain", UploadType.UseDefaultVersioningOptions);
-            Assert.Equal(new[] { "0.4", "3.0", "1.0" }, new[] { Version("Drafts/" + name), Version("Shared Documents/" + name), Version("Plain/" + name) });
+            Assert.Equal(new[] { "0.3", "3.0", "1.0" }, new[] { Version("Drafts/" + name), Version("Shared Documents/" + name), Version("Plain/" + name) });
             Assert.Equal(7, connector.GetFSObjectStatus("Shared Documents/" + name).FileStatus.Length);
         }
 
@@ -121,7 +121,16 @@ namespace SPConnectorLib.Tests
             Assert.Equal(new[] { "Archive/Box 0", "Archive/Box 1", "Archive/Box 2", "Archive/Box 3", "Archive/Box 4" }, List("Archive", FSObjectType.All, "", false));
             Assert.Equal(Enumerable.Range(1, 9).Select(i => "Archive/Box 3/Letter 3" + i + ".txt"), List("Archive/Box 3", FSObjectType.File, "", false));
             Assert.Equal(new[] { "Archive/Box 2/Letter 21.txt" }, List("Archive/Box 2", FSObjectType.File, "Letter 21", true));
-            Assert.Equal(45, List("Archive", FSObjectType.File, "", true).Length);
+            string[] all = List("Archive", FSObjectType.File, "", true);
+            Assert.Equal(all.OrderBy(url => url, StringComparer.OrdinalIgnoreCase), all);
+            Assert.Equal(45, all.Length);
+
+            IUploadResultInfo result = connector.UploadFile(TestSite.LocalFile("letter ten"), TestSite.Url + "/Archive/Box 1/Letter 10.txt", "Archive", UploadType.OverwriteIfExists, null);
+            Assert.True(result.ItemId() > 0);
+            Assert.Equal(Enumerable.Range(0, 10).Select(i => "Archive/Box 1/Letter 1" + i + ".txt"), List("Archive/Box 1", FSObjectType.File, "", false));
+            string local = Path.GetTempFileName();
+            connector.DownloadFile(TestSite.Url + "/Archive/Box 1/Letter 10.txt", local, false);
+            Assert.Equal("letter ten", File.ReadAllText(local));
         }
 
         [Fact]
