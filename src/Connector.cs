@@ -190,6 +190,7 @@ namespace SPConnectorLib
 				// versioning modes need versioning enabled on the library. Other upload types fall
 				// through and overwrite.
 				if (fileHistoryType != FileHistoryType.NotExists) {
+					newVersionWasCreated = true;
 					switch (uploadType) {
 						case UploadType.ShowErrorIfExists:
 							throw new Exception("Unable to start upload file because file with same name already exist.");
@@ -262,8 +263,6 @@ namespace SPConnectorLib
 
 			// No early return so far, so we had an exception. Restore to consistent state if it isn't
 			try {
-				// newVersionWasCreated is never set to true in this method, so only the second
-				// branch can run. That branch removes a file this call created.
 				if (newVersionWasCreated && fileWasCheckedOut) {
 					UndoFileCheckOut(pp.FullPath);
 				}

@@ -90,12 +90,20 @@ namespace SPConnectorLib.Tests
         }
 
         [Fact]
-        public void AFailedUploadRemovesTheFileItCreated()
+        public void AFailedUploadRemovesTheFileItCreatedAndGivesBackTheCheckOutItTook()
         {
             string path = TestSite.Unique("Shared Documents/lost") + ".txt";
             var error = Assert.Throws<Exception>(() => connector.UploadFile("/nonexistent/local.txt", TestSite.Url + "/" + path, "Documents", UploadType.OverwriteIfExists, null));
             Assert.Contains("local.txt", error.Message);
             Assert.False(connector.GetFSObjectStatus(path).Exists);
+            foreach (string library in new[] { "Shared Documents", "Plain" })
+            {
+                string kept = Upload(TestSite.Unique(library + "/kept") + ".txt", library, UploadType.IncrementMajorVersion);
+                string version = Version(kept);
+                Assert.Throws<Exception>(() => connector.UploadFile("/nonexistent/local.txt", TestSite.Url + "/" + kept, library, UploadType.IncrementMajorVersion, null));
+                Assert.False(connector.GetFSObjectStatus(kept).FileStatus.IsCheckedOut);
+                Assert.Equal(version, Version(kept));
+            }
         }
 
         [Fact]
