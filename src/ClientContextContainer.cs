@@ -94,6 +94,7 @@ namespace SPConnectorLib
             {
                 // Credential errors are reported as UnauthorizedAccessException, the same type as
                 // server login failures below.
+                ctx.Dispose();
                 throw new System.UnauthorizedAccessException(e.Message);
             }
 
@@ -120,6 +121,7 @@ namespace SPConnectorLib
             {
                 // Login failures become UnauthorizedAccessException; every other error is rethrown
                 // unchanged.
+                ctx.Dispose();
                 if (IsAuthenticationProblem(e))
                 {
                     throw new System.UnauthorizedAccessException(e.Message);                }

@@ -219,11 +219,11 @@ namespace SPConnectorLib
 				}
 
 				// 3. Upload file
-				FileStream fs = new FileStream(localPath, FileMode.Open, FileAccess.Read);
-				// The last argument lets SaveBinaryDirect overwrite the content of the file
-				// created or found above.
-				File.SaveBinaryDirect(cc, pp.ServerRelativePath, fs, true);
-				fs.Dispose();
+				using (FileStream fs = new FileStream(localPath, FileMode.Open, FileAccess.Read)) {
+					// The last argument lets SaveBinaryDirect overwrite the content of the file
+					// created or found above.
+					File.SaveBinaryDirect(cc, pp.ServerRelativePath, fs, true);
+				}
 
 				// 4. Update metadata
 				string metdataErrMessage = "";
@@ -325,11 +325,12 @@ namespace SPConnectorLib
 			}
 
 			FileInformation sourceFile = File.OpenBinaryDirect(cc, pp.ServerRelativePath);
-			// FileMode.Create truncates any existing local file. The server stream is not disposed
-			// here.
-			FileStream fs = new FileStream(localPath, FileMode.Create, FileAccess.Write);
-			sourceFile.Stream.CopyTo(fs);
-			fs.Close();
+			// FileMode.Create truncates any existing local file.
+			using (sourceFile.Stream)
+			using (FileStream fs = new FileStream(localPath, FileMode.Create, FileAccess.Write))
+			{
+				sourceFile.Stream.CopyTo(fs);
+			}
 		}
 
 		public void CheckOutFile(string remoteFullPath) {

@@ -52,6 +52,8 @@ namespace SPConnectorLib {
                     return MetadataFieldType.Boolean;
                 case FieldType.Choice:
                     return MetadataFieldType.Choice;
+                case FieldType.MultiChoice:
+                    return MetadataFieldType.MultiChoice;
                 case FieldType.Currency:
                     return MetadataFieldType.Currency;
                 case FieldType.DateTime:
@@ -89,6 +91,8 @@ namespace SPConnectorLib {
                     return FieldType.Boolean;
                 case MetadataFieldType.Choice:
                     return FieldType.Choice;
+                case MetadataFieldType.MultiChoice:
+                    return FieldType.MultiChoice;
                 case MetadataFieldType.Currency:
                     return FieldType.Currency;
                 case MetadataFieldType.DateTime:

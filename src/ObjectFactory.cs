@@ -257,6 +257,8 @@ namespace SPConnectorLib
             {
                 case MetadataFieldType.Choice:
                     return new ChoiceField();
+                case MetadataFieldType.MultiChoice:
+                    return new MultiChoiceField();
                 case MetadataFieldType.Currency:
                     return new CurrencyField();
                 case MetadataFieldType.DateTime:
@@ -290,6 +292,8 @@ namespace SPConnectorLib
             {
                 case Microsoft.SharePoint.Client.FieldType.Choice:
                     return new ChoiceField(field);
+                case Microsoft.SharePoint.Client.FieldType.MultiChoice:
+                    return new MultiChoiceField(field);
                 case Microsoft.SharePoint.Client.FieldType.Currency:
                     return new CurrencyField(field);
                 case Microsoft.SharePoint.Client.FieldType.DateTime:

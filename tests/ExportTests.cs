@@ -38,10 +38,11 @@ namespace SPConnectorLib.Tests
             contract.Fields().Add(Field(MetadataFieldType.Boolean, "Signed" + suffix));
             types.Add(contract);
             IContentType fresh = factory.CreateContentType("Exported" + suffix);
-            var kinds = new[] { MetadataFieldType.Boolean, MetadataFieldType.Choice, MetadataFieldType.Currency, MetadataFieldType.DateTime, MetadataFieldType.Number, MetadataFieldType.MultiLine, MetadataFieldType.SingleLine, MetadataFieldType.URL, MetadataFieldType.Lookup };
+            var kinds = new[] { MetadataFieldType.Boolean, MetadataFieldType.Choice, MetadataFieldType.Currency, MetadataFieldType.DateTime, MetadataFieldType.Number, MetadataFieldType.MultiLine, MetadataFieldType.SingleLine, MetadataFieldType.URL, MetadataFieldType.Lookup, MetadataFieldType.MultiChoice };
             foreach (MetadataFieldType kind in kinds)
                 fresh.Fields().Add(Field(kind, kind + suffix));
             ((IChoiceField)fresh.Fields().Item(1)).PossibleValues = new[] { "A", "B" };
+            ((IMultiChoiceField)fresh.Fields().Item(9)).PossibleValues = new[] { "C", "D" };
             types.Add(fresh);
 
             connector.UpdateListContentTypes("Plain", types);
@@ -53,6 +54,7 @@ namespace SPConnectorLib.Tests
             Assert.Equal(new[] { "Title" }.Concat(kinds.Select(k => k + suffix)), freshFields.Select(f => f.ExternalName));
             Assert.Equal(new[] { MetadataFieldType.SingleLine }.Concat(kinds), freshFields.Select(f => f.Type));
             Assert.Equal(new[] { "A", "B" }, ((IChoiceField)freshFields[2]).PossibleValues);
+            Assert.Equal(new[] { "C", "D" }, ((IMultiChoiceField)freshFields[10]).PossibleValues);
 
             var web = connector.createClientContext().Context().Web;
             Assert.Single(web.Fields.Where(f => f.Title == "Contract Number"));

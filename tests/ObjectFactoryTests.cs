@@ -21,7 +21,7 @@ namespace SPConnectorLib.Tests
             Assert.IsAssignableFrom<ITaxonomyField>(factory.CreateMetadataField(MetadataFieldType.Taxonomy));
             Assert.Equal(MetadataFieldType.Taxonomy, factory.CreateMetadataField(MetadataFieldType.Taxonomy).Type);
             Assert.Null(factory.CreateMetadataField(MetadataFieldType.Integer));
-            Assert.Null(factory.CreateMetadataField(MetadataFieldType.MultiChoice));
+            Assert.Equal(MetadataFieldType.MultiChoice, ((IMultiChoiceField)factory.CreateMetadataField(MetadataFieldType.MultiChoice)).Type);
             Assert.Null(factory.CreateMetadataField(MetadataFieldType.Unsupported));
         }
 
