@@ -27,7 +27,7 @@ namespace SPConnectorLib
         internal AdditionalMetadata(ListItem item, ContentType contentType)
         {
             // Throws if the item has no "MetaInfo" value, since ToString is called on it directly.
-            MetaInfoParser metadataParser = new MetaInfoParser((item.FieldValues)["MetaInfo"].ToString());
+            MetaInfoParser metadataParser = new MetaInfoParser(item.FieldValues["MetaInfo"].ToString());
 
             setFileMetaInfo("System.Size",item.GetFileSizeExt());
             setFileMetaInfo("System.DateCreated", item.GetCreatedDateTimeExt());
@@ -56,7 +56,7 @@ namespace SPConnectorLib
             for (int index = 0; index < contentType.Fields().Count(); index++)
             {
                 var field = contentType.Fields().Item(index);
-                setFileMetaInfo("Microsoft.SharePoint.ContentTypeField." + field.InternalName, field, (item.FieldValues)[field.InternalName]);
+                setFileMetaInfo("Microsoft.SharePoint.ContentTypeField." + field.InternalName, field, item.FieldValues[field.InternalName]);
             }
         }
 
@@ -105,9 +105,7 @@ namespace SPConnectorLib
         {
             if (value != null)
             {
-                var metadata=MetadataCollection.CreateItem(field, value);
-                string convertedValue = metadata.Value();
-                setFileMetaInfo(wellKnownName, convertedValue);
+                setFileMetaInfo(wellKnownName, MetadataCollection.CreateItem(field, value).Value());
             }
         }
     }

@@ -44,7 +44,7 @@ namespace SPConnectorLib
 
       try
       {
-        uint raw = ((context as ClientContext).Site).MaxItemsPerThrottledOperation;
+        uint raw = (context as ClientContext).Site.MaxItemsPerThrottledOperation;
         // The value is uint, so anything above int.MaxValue is capped before the cast to int.
         if (raw > int.MaxValue) return int.MaxValue;
         if (raw < 2000) return 2000;

@@ -114,8 +114,7 @@ namespace SPConnectorLib
 			List list = WebTools.GetListByTitleOrInternalName(cc.Web, listName);
 			ContentTypeTools.LoadContentTypeCollection(list.ContentTypes);
 
-			ContentTypes spContentTypes = new ContentTypes(list.ContentTypes);
-			return spContentTypes;
+			return new ContentTypes(list.ContentTypes);
 		}
 
 		public void UpdateListContentTypes(string libraryName, IContentTypes newContentTypes) {
@@ -128,7 +127,7 @@ namespace SPConnectorLib
 			{
 				IContentType ctsType = newContentTypes.Item(i);
 				ContentTypeTools.ContentTypesForExport cts = ContentTypeTools.CreateOrGetContentTypesForExport(lib, ctsType.GetName());
-				IMetadataFields ctsFields = newContentTypes.Item(i).Fields();
+				IMetadataFields ctsFields = ctsType.Fields();
 
 				for (int f = 0; f < ctsFields.Count(); f++)
 				{
@@ -158,8 +157,7 @@ namespace SPConnectorLib
 			pp.ListPath = PathParts.FromList(list).ListPath;
 
 			List<ListItem> items = ListItemTools.GetListItemCollectionFromListFolder(list, pp.ServerRelativePath, objType, namePrefix, recursive);
-			IFSObjects docs = new FSObjects(list, items, cc.Web);
-			return docs;
+			return new FSObjects(list, items, cc.Web);
 		}
 
 
@@ -254,8 +252,7 @@ namespace SPConnectorLib
 				ListItem updatedListItem = ListItemTools.GetListItemFromList(lib, pp.ServerRelativePath);
 				// The item is reloaded after check-in so that Modified reflects the check-in. The
 				// Id comes from the earlier item, which is the same item.
-				UploadResultInfo resultInfo = new UploadResultInfo((DateTime)updatedListItem["Modified"], fileComment, metdataErrMessage, listItem.Id);
-				return resultInfo;
+				return new UploadResultInfo((DateTime)updatedListItem["Modified"], fileComment, metdataErrMessage, listItem.Id);
 			}
 			catch (Exception ex) {
 				errMessage = ex.Message;

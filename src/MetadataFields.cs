@@ -23,9 +23,7 @@ namespace SPConnectorLib
                 // skip fileds which can't be edited
                 if (field.ReadOnlyField || field.Hidden) continue;
 
-                MetadataField newField;
-
-				newField = ObjectFactory.CreateMetadataFieldFromSharepoint(field);
+				MetadataField newField = ObjectFactory.CreateMetadataFieldFromSharepoint(field);
 				// Field kinds with no description come back null and are dropped rather than
 				// stored.
 				if (newField != null)

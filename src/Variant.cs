@@ -22,7 +22,7 @@ namespace SPConnectorLib
 
     public void SetNull()
     {
-      set((object)null);
+      set(null);
     }
 
     /// <summary>
