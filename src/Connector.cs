@@ -317,7 +317,7 @@ namespace SPConnectorLib
 				{
 					// Every checkout failure is reported with this fixed message key, so the
 					// caller can match on it. The original cause is not passed on.
-					throw new Exception("RS_MESSAGE_CHECKOUT_FAILED");
+					throw new Exception(Error.CheckoutFailed);
 				}
 			}
 
@@ -342,7 +342,7 @@ namespace SPConnectorLib
 			}
 			catch (Exception)
 			{
-				throw new Exception("RS_MESSAGE_CHECKOUT_FAILED");
+				throw new Exception(Error.CheckoutFailed);
 			}
 		}
 
